@@ -5,6 +5,36 @@ using co.com.lorvoro.verify.signatures.model;
 namespace co.com.lorvoro.commons.response
 {
     /// <summary>
+    /// Result of a process: whether it succeeded and the messages that it gathered.
+    /// </summary>
+    [Serializable]
+    public class ProcessResponse
+    {
+        private bool exito;
+        private LinkedList<MessageResponse> messageResponse = new LinkedList<MessageResponse>();
+
+        public bool isExito()
+        {
+            return exito;
+        }
+
+        public void setExito(bool exito)
+        {
+            this.exito = exito;
+        }
+
+        public LinkedList<MessageResponse> getMessageResponse()
+        {
+            return messageResponse;
+        }
+
+        public void addMessage(MessageResponse message)
+        {
+            messageResponse.AddLast(message);
+        }
+    }
+
+    /// <summary>
     /// Holds the subject-name attributes of one signer as separate strings. Every field stays null
     /// until its setter is called, and nothing here parses or checks the values.
     /// </summary>

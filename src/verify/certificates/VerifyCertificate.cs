@@ -49,7 +49,7 @@ namespace co.com.lorvoro.verify.certificates
             }
             catch (VerifyCertificateException e)
             {
-                throw new VerifyCertificateException("No ha seleccionado ningún tipo de verificación correcto.");
+                throw;
 
             }
 

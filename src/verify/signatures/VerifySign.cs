@@ -60,7 +60,7 @@ namespace co.com.lorvoro.verify.signatures
 
             iTextSharpCert.text.pdf.PdfReader reader = null;
 
-            if (this.GetType().Equals(typeof(formats.pdf.VerifySignPDF)))
+            if (this.GetType().Equals(typeof(formats.pdf.VerifySignPDF)) && signers.Count > 0)
             {
                 if (singParameters.PdfPasswordCypher == null || singParameters.PdfPasswordCypher.Length == 0)
                 {

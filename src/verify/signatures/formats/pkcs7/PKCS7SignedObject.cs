@@ -301,7 +301,7 @@ namespace co.com.lorvoro.verify.signatures.formats.pkcs7
                     certificate.CertBoncyCastleX509 = certificateTemp;
                     certificate.CertificateX509 = x509Cert;
 
-                    var signerInfo = new SignerInfo(x509Cert.Issuer, x509Cert.Subject);
+                    var signerInfo = new SignerInfo(x509Cert.Subject, x509Cert.Issuer);
 
                     certificate.SignerInformation = signerInfo;
 

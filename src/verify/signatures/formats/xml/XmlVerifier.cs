@@ -127,7 +127,21 @@ namespace co.com.lorvoro.verify.signatures.formats.xml
 
             foreach (var key in signersList)
             {
+                // The Reference of an enveloping Signature points by Id at the Object inside that
+                // same Signature element.
+                SignedXml signedXml = new SignedXml(signers[key.Key]);
+                signedXml.LoadXml(signers[key.Key]);
 
+                try
+                {
+                    if (!signedXml.CheckSignature())
+                    {
+                        errors.Add(key.Value); //certificates with errors
+                    }
+                } catch (Exception)
+                {
+                    errors.Add(key.Value); //certificates with errors
+                }
             }
             return errors;
         }

@@ -133,4 +133,22 @@ namespace co.com.lorvoro.verify.signatures.formats.pkcs7.LargeCMS
             return true;
         }
     }
+
+    /// <summary>
+    /// Windows functions that release the handles above.
+    /// </summary>
+    internal static class Win32
+    {
+        [DllImport("advapi32.dll", SetLastError = true)]
+        internal static extern bool CryptReleaseContext(IntPtr hProv, uint dwFlags);
+
+        [DllImport("crypt32.dll", SetLastError = true)]
+        internal static extern bool CertCloseStore(IntPtr hCertStore, uint dwFlags);
+
+        [DllImport("crypt32.dll", SetLastError = true)]
+        internal static extern bool CryptMsgClose(IntPtr hCryptMsg);
+
+        [DllImport("crypt32.dll", SetLastError = true)]
+        internal static extern bool CertFreeCertificateContext(IntPtr pCertContext);
+    }
 }

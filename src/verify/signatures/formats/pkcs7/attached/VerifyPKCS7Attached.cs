@@ -39,13 +39,13 @@ namespace co.com.lorvoro.verify.signatures.formats.pkcs7.attached
                 // given.
                 if (singParameters.DocumentSigned != null)
                 {
-                    pkcs7Signed = new PKCS7SignedObject(singParameters.DocumentSigned, out signers);
+                    pkcs7Signed = new PKCS7SignedObject(singParameters.DocumentSigned, ref signers);
                 }
                 else if (singParameters.DocumentStream != null)
                 {
                     // This path also sets verifyType from the parsed object, replacing the value
                     // assigned in the constructor.
-                    pkcs7Signed = new PKCS7SignedObject(singParameters.DocumentStream, singParameters.DocumentClearStream, out signers, out verifyType);
+                    pkcs7Signed = new PKCS7SignedObject(singParameters.DocumentStream, singParameters.DocumentClearStream, ref signers, ref verifyType);
                 }
                 // The cleartext and file name are kept so getClearDocument and getOriginalFileName
                 // can return them after extraction.

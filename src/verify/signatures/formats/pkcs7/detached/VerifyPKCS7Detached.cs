@@ -22,7 +22,7 @@ namespace co.com.lorvoro.verify.signatures.formats.pkcs7.detached
         public VerifyPKCS7Detached(SignParameters singParameters)
             : base(singParameters)
         {
-           
+            verifyType = VerifySignFactory.PKCS7DetachedFile;
         }
         protected override ProcessResponseVerify extractSigners()
         {
@@ -33,7 +33,7 @@ namespace co.com.lorvoro.verify.signatures.formats.pkcs7.detached
             {
                 // The signed structure and the detached content are parsed together. The signers
                 // array filled here is used later by verifyIntegrity.
-                pkcs7Signed = new PKCS7SignedObject(singParameters.DocumentSigned, singParameters.SignedContentDetached, out signers);
+                pkcs7Signed = new PKCS7SignedObject(singParameters.DocumentSigned, singParameters.SignedContentDetached, ref signers);
                
                
             }

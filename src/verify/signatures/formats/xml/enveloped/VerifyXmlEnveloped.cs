@@ -3,7 +3,6 @@ using co.com.lorvoro.commons;
 using co.com.lorvoro.commons.messages;
 using co.com.lorvoro.commons.response;
 using co.com.lorvoro.verify.signatures.exception;
-using co.com.lorvoro.verify.signatures.labels;
 using co.com.lorvoro.verify.signatures.model;
 
 namespace co.com.lorvoro.verify.signatures.formats.xml.enveloped
@@ -16,6 +15,7 @@ namespace co.com.lorvoro.verify.signatures.formats.xml.enveloped
 
         public VerifyXmlEnveloped(SignParameters singParameters) : base(singParameters)
         {
+            verifyType = VerifySignFactory.XmlEnvelopedFile;
         }
 
 
