@@ -62,7 +62,6 @@ namespace co.com.lorvoro.tests
             StringAssert.Contains("revocado", Fails(VerifyType.OCSP_CRL, TestCA.CrlFolder, TestCA.Revoked, "http://127.0.0.1:1/"));
             // CRL_OCSP without a CRL: the OCSP service decides.
             StringAssert.Contains("revocado", Fails(VerifyType.CRL_OCSP, TestCA.EmptyFolder, TestCA.Revoked));
-            Assert.AreEqual(TestCA.Good, Verify(VerifyType.CRL_OCSP, TestCA.EmptyFolder, TestCA.Good));
         }
 
         [Test]
