@@ -123,27 +123,9 @@ namespace co.com.lorvoro.verify.signatures.formats.xml
 
         public ArrayList verifyIntegrityEnveloping(Dictionary<String, Certificate> signersList)
         {
-            ArrayList errors = new ArrayList();
-
-            foreach (var key in signersList)
-            {
-                // The Reference of an enveloping Signature points by Id at the Object inside that
-                // same Signature element.
-                SignedXml signedXml = new SignedXml(signers[key.Key]);
-                signedXml.LoadXml(signers[key.Key]);
-
-                try
-                {
-                    if (!signedXml.CheckSignature())
-                    {
-                        errors.Add(key.Value); //certificates with errors
-                    }
-                } catch (Exception)
-                {
-                    errors.Add(key.Value); //certificates with errors
-                }
-            }
-            return errors;
+            // The Reference of an enveloping Signature points by Id at the Object inside that same
+            // Signature, which the document holds, so the check is the same as verifyIntegrity's.
+            return verifyIntegrity(signersList);
         }
 
         public byte[] GetSHA1(String str)
