@@ -30,7 +30,8 @@ namespace co.com.lorvoro.tests
             return output.ToArray();
         }
 
-        private static byte[] Signed(X509Certificate2 signer, byte[] ownerPassword = null)
+        /// <summary>With documentTimeStamp the signature is marked as a document time-stamp (SubFilter /ETSI.RFC3161).</summary>
+        private static byte[] Signed(X509Certificate2 signer, byte[] ownerPassword = null, bool documentTimeStamp = false)
         {
             MemoryStream output = new MemoryStream();
             PdfReader reader = new PdfReader(Unsigned(ownerPassword), ownerPassword);
@@ -38,7 +39,7 @@ namespace co.com.lorvoro.tests
             BC2.X509.X509Certificate certificate = new BC2.X509.X509CertificateParser().ReadCertificate(signer.RawData);
             stamper.SignatureAppearance.SetCrypto(BC2.Security.DotNetUtilities.GetRsaKeyPair(signer.GetRSAPrivateKey()).Private,
                 new[] { certificate }, null, PdfSignatureAppearance.WincerSigned);
-            stamper.SignatureAppearance.SignatureEvent = new Metadata();
+            stamper.SignatureAppearance.SignatureEvent = new Metadata(documentTimeStamp);
             stamper.Close();
             return output.ToArray();
         }
@@ -46,11 +47,20 @@ namespace co.com.lorvoro.tests
         /// <summary>Adds the /ElectronicSignatureLorvoro dictionary to the signature dictionary.</summary>
         private class Metadata : PdfSignatureAppearance.ISignatureEvent
         {
+            private readonly bool documentTimeStamp;
+
+            public Metadata(bool documentTimeStamp)
+            {
+                this.documentTimeStamp = documentTimeStamp;
+            }
+
             public void GetSignatureDictionary(PdfDictionary signature)
             {
                 PdfDictionary metadata = new PdfDictionary();
                 metadata.Put(new PdfName("Proceso"), new PdfString("Contrato 42"));
                 signature.Put(new PdfName("ElectronicSignatureLorvoro"), metadata);
+                if (documentTimeStamp)
+                    signature.Put(PdfName.Subfilter, new PdfName("ETSI.RFC3161"));
             }
         }
 
@@ -83,14 +93,30 @@ namespace co.com.lorvoro.tests
             TestCA.AssertFails(Verify(pdf), "V400");
         }
 
+        private static byte[] Changed(byte[] pdf)
+        {
+            return Encoding.Latin1.GetBytes(Encoding.Latin1.GetString(pdf).Replace("Titulo original", "Titulo cambiado"));
+        }
+
         [Test]
         public void PDFConFallas()
         {
-            string changed = Encoding.Latin1.GetString(Signed(TestCA.Good)).Replace("Titulo original", "Titulo cambiado");
-            TestCA.AssertFails(Verify(Encoding.Latin1.GetBytes(changed)), "V450", "validación de integridad del documento", "Firmante Bueno");
+            TestCA.AssertFails(Verify(Changed(Signed(TestCA.Good))), "V450", "validación de integridad del documento", "Firmante Bueno");
             TestCA.AssertFails(Verify(Unsigned()), "V402", "no tiene firmas digitales");
             TestCA.AssertFails(Verify(Encoding.ASCII.GetBytes("esto no es un PDF")), "V401");
             TestCA.AssertFails(Verify(Signed(TestCA.Revoked)), "V151", "Firmante Revocado", "revocado");
+        }
+
+        [Test]
+        public void PDFConEstampaDeDocumento()
+        {
+            // The latest signature is a document time-stamp: its signer's certificate is still
+            // checked, whether the time-stamp passes the integrity check or not.
+            byte[] pdf = Signed(TestCA.Revoked, null, true);
+            TestCA.AssertFails(Verify(pdf), "V151", "Firmante Revocado", "revocado");
+            ProcessResponseVerify changed = Verify(Changed(pdf));
+            TestCA.AssertFails(changed, "V450", "Firmante Revocado");
+            StringAssert.Contains("V151: ", TestCA.Messages(changed));
         }
     }
 }

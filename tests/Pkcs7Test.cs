@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Security.Cryptography.Pkcs;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using co.com.lorvoro.commons.response;
 using co.com.lorvoro.verify.certificates.revocation;
@@ -14,12 +15,17 @@ namespace co.com.lorvoro.tests
     {
         private static readonly byte[] content = Encoding.UTF8.GetBytes("Contenido firmado de prueba");
 
-        private static byte[] Sign(bool detached)
+        /// <summary>Without attributes the signature has no signed attributes at all, signing time included.</summary>
+        private static byte[] Sign(bool detached, bool attributes = true, X509IncludeOption certificates = X509IncludeOption.ExcludeRoot)
         {
             SignedCms cms = new SignedCms(new ContentInfo(content), detached);
             CmsSigner signer = new CmsSigner(TestCA.Good);
-            signer.SignedAttributes.Add(new Pkcs9SigningTime(DateTime.Now));
-            signer.SignedAttributes.Add(new Pkcs9DocumentName("contrato.txt"));
+            signer.IncludeOption = certificates;
+            if (attributes)
+            {
+                signer.SignedAttributes.Add(new Pkcs9SigningTime(DateTime.Now));
+                signer.SignedAttributes.Add(new Pkcs9DocumentName("contrato.txt"));
+            }
             cms.ComputeSignature(signer);
             return cms.Encode();
         }
@@ -44,11 +50,11 @@ namespace co.com.lorvoro.tests
             Assert.AreEqual("contrato.txt", response.getOriginalFileName());
         }
 
-        [Test]
-        public void AttachedDesdeStream()
+        /// <summary>Verifies the signature from a stream; clear receives the content written to the clear stream.</summary>
+        private static ProcessResponseVerify VerifyStream(byte[] signed, out byte[] clear)
         {
             string signedPath = Path.GetTempFileName(), clearPath = Path.GetTempFileName();
-            File.WriteAllBytes(signedPath, Sign(false));
+            File.WriteAllBytes(signedPath, signed);
             SignParameters parameters = new SignParameters();
             parameters.RevocationValidation = TestCA.Revocation(VerifyType.CRL_ONLY, TestCA.CrlFolder);
             ProcessResponseVerify response;
@@ -57,11 +63,33 @@ namespace co.com.lorvoro.tests
                 parameters.DocumentClearStream = new FileStream(clearPath, FileMode.Create);
                 response = VerifySignFactory.GetVerifier(VerifySignFactory.PKCS7AttachedFile, parameters).verifyDocument(true);
             }
-
-            Assert.IsTrue(response.isExito(), TestCA.Messages(response));
-            CollectionAssert.AreEqual(content, File.ReadAllBytes(clearPath));
+            clear = File.ReadAllBytes(clearPath);
             File.Delete(signedPath);
             File.Delete(clearPath);
+            return response;
+        }
+
+        [Test]
+        public void AttachedDesdeStream()
+        {
+            byte[] clear;
+            ProcessResponseVerify response = VerifyStream(Sign(false), out clear);
+
+            Assert.IsTrue(response.isExito(), TestCA.Messages(response));
+            CollectionAssert.AreEqual(content, clear);
+        }
+
+        [Test]
+        public void AttachedSinFechaDeFirma()
+        {
+            ProcessResponseVerify response = Verify(VerifySignFactory.PKCS7AttachedFile, Sign(false, false));
+            Assert.IsTrue(response.isExito(), TestCA.Messages(response));
+            Assert.AreEqual("default.dat", response.getOriginalFileName());
+
+            byte[] clear;
+            response = VerifyStream(Sign(false, false), out clear);
+            Assert.IsTrue(response.isExito(), TestCA.Messages(response));
+            Assert.AreEqual("Firmante Bueno", response.getSigners()[0].SignerInformation.SignerDN.getElement("CN"));
         }
 
         [Test]
@@ -81,6 +109,9 @@ namespace co.com.lorvoro.tests
             TestCA.AssertFails(Verify(VerifySignFactory.PKCS7AttachedFile, attached), "V250", "Firmante Bueno");
             TestCA.AssertFails(Verify(VerifySignFactory.PKCS7DetachedFile, Sign(true), Encoding.UTF8.GetBytes("Contenido cambiado de prueba")), "V350", "Firmante Bueno");
             TestCA.AssertFails(Verify(VerifySignFactory.PKCS7AttachedFile, Encoding.ASCII.GetBytes("esto no es un PKCS7")), "V201");
+            // Without the signer's certificate, the stream gives no signer to check.
+            byte[] clear;
+            TestCA.AssertFails(VerifyStream(Sign(false, true, X509IncludeOption.None), out clear), "V200");
         }
     }
 }

@@ -1,3 +1,4 @@
+using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Security.Cryptography.Xml;
 using System.Text;
@@ -12,32 +13,37 @@ namespace co.com.lorvoro.tests
     [TestFixture]
     public class XmlTest
     {
-        private static string Sign(SignedXml signed, Reference reference)
+        /// <summary>KeyInfo holds the signer's certificate; with key, the signature is made with that key, which KeyInfo also holds.</summary>
+        private static string Sign(SignedXml signed, Reference reference, X509Certificate2 signer = null, RSA key = null)
         {
-            signed.SigningKey = TestCA.Good.GetRSAPrivateKey();
+            signer = signer ?? TestCA.Good;
+            signed.SigningKey = key ?? signer.GetRSAPrivateKey();
             signed.AddReference(reference);
             signed.KeyInfo = new KeyInfo();
-            signed.KeyInfo.AddClause(new KeyInfoX509Data(TestCA.Good));
+            signed.KeyInfo.AddClause(new KeyInfoX509Data(signer));
+            if (key != null)
+                signed.KeyInfo.AddClause(new RSAKeyValue(key));
             signed.ComputeSignature();
             return signed.GetXml().OuterXml;
         }
 
-        private static string Enveloped()
+        private static string Enveloped(RSA key = null)
         {
             XmlDocument document = new XmlDocument();
             document.LoadXml("<documento><dato>valor original</dato></documento>");
             Reference reference = new Reference("");
             reference.AddTransform(new XmlDsigEnvelopedSignatureTransform());
-            return document.OuterXml.Replace("</documento>", Sign(new SignedXml(document), reference) + "</documento>");
+            return document.OuterXml.Replace("</documento>", Sign(new SignedXml(document), reference, null, key) + "</documento>");
         }
 
-        private static string Enveloping()
+        /// <summary>A Signature whose Object "id" holds the given data.</summary>
+        private static string Enveloping(string data = "<dato>valor original</dato>", string id = "objeto", X509Certificate2 signer = null)
         {
-            XmlDocument data = new XmlDocument();
-            data.LoadXml("<dato>valor original</dato>");
+            XmlDocument document = new XmlDocument();
+            document.LoadXml(data);
             SignedXml signed = new SignedXml();
-            signed.AddObject(new DataObject("objeto", null, null, data.DocumentElement));
-            return Sign(signed, new Reference("#objeto"));
+            signed.AddObject(new DataObject(id, null, null, document.DocumentElement));
+            return Sign(signed, new Reference("#" + id), signer);
         }
 
         private static ProcessResponseVerify Verify(string type, string xml)
@@ -66,6 +72,26 @@ namespace co.com.lorvoro.tests
             TestCA.AssertFails(Verify(VerifySignFactory.XmlEnvelopedFile, Enveloped().Replace("original", "cambiado")), "V550", "Firmante Bueno");
             TestCA.AssertFails(Verify(VerifySignFactory.XmlEnvelopingFile, Enveloping().Replace("original", "cambiado")), "V650", "Firmante Bueno");
             TestCA.AssertFails(Verify(VerifySignFactory.XmlEnvelopedFile, "<documento><dato>valor</dato></documento>"), "V502");
+            // Signed with another key that KeyInfo also holds: the certificate never signed.
+            TestCA.AssertFails(Verify(VerifySignFactory.XmlEnvelopedFile, Enveloped(RSA.Create(2048))), "V550", "Firmante Bueno");
+        }
+
+        [Test]
+        public void FirmasRepetidasYAnidadas()
+        {
+            XmlDocument document = new XmlDocument();
+            document.LoadXml("<documento><a Id=\"a\">uno</a><b Id=\"b\">dos</b></documento>");
+            string twice = Sign(new SignedXml(document), new Reference("#a")) + Sign(new SignedXml(document), new Reference("#b"));
+            ProcessResponseVerify response = Verify(VerifySignFactory.XmlEnvelopedFile, document.OuterXml.Replace("</documento>", twice + "</documento>"));
+            Assert.IsTrue(response.isExito(), TestCA.Messages(response));
+            Assert.AreEqual(2, response.getSigners().Count);
+
+            // A signature by the revoked signer nested in the Object of the outer one: each
+            // certificate belongs to its own signature, and only the revoked one fails.
+            response = Verify(VerifySignFactory.XmlEnvelopingFile, Enveloping(Enveloping("<dato>valor original</dato>", "interno", TestCA.Revoked)));
+            TestCA.AssertFails(response, "V151", "Firmante Revocado");
+            Assert.AreEqual(1, response.getMessageResponse().Count, TestCA.Messages(response));
+            Assert.AreEqual(2, response.getSigners().Count);
         }
     }
 }

@@ -89,12 +89,11 @@ namespace co.com.lorvoro.verify.signatures
                             lstVeri.VerifyRootCertificate = false;
                             List<iTextSharpCert.text.pdf.security.VerificationOK> lstVerificOk = new List<iTextSharpCert.text.pdf.security.VerificationOK>();
                             lstVeri.Verify(lstVerificOk);
-                            break;
                         }
                     }
                     catch (Org.BouncyCastle.Security.GeneralSecurityException)
                     {
-                        continue;
+                        // Whatever the LTV check gives, the signer's certificate is checked below.
                     }
                     catch (Exception)
                     {

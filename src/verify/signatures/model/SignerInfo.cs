@@ -38,8 +38,10 @@ namespace co.com.lorvoro.verify.signatures.model
 
         public String getElement(String key)
         {
-            // The indexer throws KeyNotFoundException when the attribute is missing from the name.
-            return this[key];
+            // Null when the attribute is missing from the name.
+            String value;
+            TryGetValue(key, out value);
+            return value;
         }
     }
 

@@ -79,10 +79,15 @@ namespace co.com.lorvoro.verify.signatures.formats.pkcs7
 
                     //Aqui esta la nueva validacion de las horas
 
+                    // A signature without the signing-time attribute keeps the default date.
                     AttributeTable attrsTable = signer.SignedAttributes;
-                    Org.BouncyCastle.Asn1.Cms.Attribute attribute = attrsTable.Get(CmsAttributes.SigningTime);
-                    DerUtcTime time = (DerUtcTime)attribute.AttrValues[0];
-                    DateTime dateTime = time.ToDateTime().ToLocalTime();
+                    Org.BouncyCastle.Asn1.Cms.Attribute attribute = attrsTable == null ? null : attrsTable.Get(CmsAttributes.SigningTime);
+                    DateTime dateTime = new DateTime();
+                    if (attribute != null)
+                    {
+                        DerUtcTime time = (DerUtcTime)attribute.AttrValues[0];
+                        dateTime = time.ToDateTime().ToLocalTime();
+                    }
 
                     var certificateTemp = certificates.Current as X509Certificate;
                     var x509Cert = new X509Certificate2(DotNetUtilities.ToX509Certificate(certificateTemp));
@@ -165,8 +170,11 @@ namespace co.com.lorvoro.verify.signatures.formats.pkcs7
                 case State.LargeCMS:
                     largeCMS = new SignedLargeCMS();
                     largeCMS.Decode(null, cmsSignedDataStream, documentClearStream);
-                    documentClearStream.Close();
-                    documentClearStream.Dispose();
+                    if (documentClearStream != null)
+                    {
+                        documentClearStream.Close();
+                        documentClearStream.Dispose();
+                    }
 
                     break;
             }
@@ -219,9 +227,13 @@ namespace co.com.lorvoro.verify.signatures.formats.pkcs7
                         certificate.CertificateX509 = x509Cert;
 
                         AttributeTable attrsTable = signer.SignedAttributes;
-                        Org.BouncyCastle.Asn1.Cms.Attribute attribute = attrsTable.Get(CmsAttributes.SigningTime);
-                        DerUtcTime time = (DerUtcTime)attribute.AttrValues[0];
-                        DateTime dateTime = time.ToDateTime();
+                        Org.BouncyCastle.Asn1.Cms.Attribute attribute = attrsTable == null ? null : attrsTable.Get(CmsAttributes.SigningTime);
+                        DateTime dateTime = new DateTime();
+                        if (attribute != null)
+                        {
+                            DerUtcTime time = (DerUtcTime)attribute.AttrValues[0];
+                            dateTime = time.ToDateTime();
+                        }
 
                         var signerInfo = new SignerInfo(x509Cert.Subject, x509Cert.Issuer, dateTime);
 
@@ -256,6 +268,7 @@ namespace co.com.lorvoro.verify.signatures.formats.pkcs7
             catch (Exception e)
             {
                 Console.WriteLine(e.Message);
+                throw;
             }
         }
 
@@ -289,8 +302,10 @@ namespace co.com.lorvoro.verify.signatures.formats.pkcs7
 
                 certificatesStore = certificatesTemp;
 
+                int i = 0;
                 foreach (SignerInformation signer in signersTemp.GetSigners())
                 {
+                    i++;
                     IEnumerator certificates = certificatesTemp.GetMatches(signer.SignerID).GetEnumerator();
                     certificates.MoveNext();
 
@@ -305,8 +320,8 @@ namespace co.com.lorvoro.verify.signatures.formats.pkcs7
 
                     certificate.SignerInformation = signerInfo;
 
-                    signersList.Add(x509Cert.Subject, certificate);
-                    signers.Add(x509Cert.Subject, signer);
+                    signersList.Add(x509Cert.Subject + i, certificate);
+                    signers.Add(x509Cert.Subject + i, signer);
                 }
             }
             finally

@@ -48,7 +48,9 @@ namespace co.com.lorvoro.verify.signatures.formats.xml
                 // Each X509Data can carry several certificates; all of them are tied to the same
                 // Signature element, so each of them is later checked against that one signature.
                 XmlElement signElement = (XmlElement)signatureNodeList[i]; //sign element exists in each xml file
-                var kNodelist = signElement.GetElementsByTagName("KeyInfo");
+                // Only the signature's own KeyInfo: a nested signature's KeyInfo belongs to that
+                // signature, which this loop reads in its turn.
+                var kNodelist = signElement.SelectNodes("*[name()='KeyInfo']");
 
                 for (var j = 0; j < kNodelist.Count; j++)
                 {
@@ -69,13 +71,13 @@ namespace co.com.lorvoro.verify.signatures.formats.xml
                             cert.CertificateX509 = (X509Certificate2)certList[k];
                             SignerInfo signerInfo = new SignerInfo(cert.CertificateX509.Subject, cert.CertificateX509.Issuer);
                             cert.SignerInformation = signerInfo;
-                            // The key is the subject plus the index within one X509Data. Two
-                            // signatures whose first certificates share a subject give the same
-                            // key, and Add then throws an ArgumentException.
-                            signersList.Add(cert.CertificateX509.Subject+k, cert);
+                            // The key is the subject plus the number of certificates read before
+                            // it, so a signer who signs twice gives two keys.
+                            String key = cert.CertificateX509.Subject + signers.Count;
+                            signersList.Add(key, cert);
                             // This key must match the one added to signersList, because
                             // verifyIntegrity looks up the signature element by that same key.
-                            signers.Add(cert.CertificateX509.Subject + k, signElement);
+                            signers.Add(key, signElement);
                         }
 
                     }
@@ -101,10 +103,20 @@ namespace co.com.lorvoro.verify.signatures.formats.xml
                 // not add.
                 signElement = signers[key.Key];
 
-                // CheckSignature with no argument uses the key found in the signature's own
-                // KeyInfo. It does not use the certificate in key.Value.
+                // CheckSignature with no argument tries the keys found in the signature's own
+                // KeyInfo. Only its certificates are kept, so that a bare key value, bound to no
+                // certificate reported as signer, cannot pass the signature.
                 signedXml = new SignedXml(xmlDoc);
                 signedXml.LoadXml(signElement);
+                KeyInfo certificates = new KeyInfo();
+                foreach (KeyInfoClause clause in signedXml.KeyInfo)
+                {
+                    if (clause is KeyInfoX509Data)
+                    {
+                        certificates.AddClause(clause);
+                    }
+                }
+                signedXml.KeyInfo = certificates;
 
                 try
                 {
