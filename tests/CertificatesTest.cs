@@ -1,3 +1,4 @@
+using System;
 using System.Security.Cryptography.X509Certificates;
 using co.com.lorvoro.verify.certificates;
 using co.com.lorvoro.verify.certificates.exception;
@@ -69,6 +70,13 @@ namespace co.com.lorvoro.tests
         {
             StringAssert.Contains("confianza", Fails(VerifyType.CRL_ONLY, TestCA.CrlFolder, TestCA.Untrusted));
             StringAssert.StartsWith(VerifyCertificateException.getMessage("VC06"), Fails(VerifyType.CRL_ONLY, TestCA.CrlFolder, TestCA.Expired));
+
+            // At a date when it was still valid, the expired certificate passes, chain included.
+            CertificateParameters parameters = new CertificateParameters();
+            parameters.CertificateX509 = TestCA.Expired;
+            parameters.RevocationVerify = TestCA.Revocation(VerifyType.CRL_ONLY, TestCA.CrlFolder);
+            parameters.RevocationVerify.Calendar = DateTime.Now.AddDays(-20);
+            Assert.AreEqual(TestCA.Expired, VerifyCertificatesFactory.GetVerifier(VerifyCertificatesFactory.certificateFromFileX509, parameters).verify());
         }
 
         [Test]

@@ -144,6 +144,7 @@ namespace co.com.lorvoro.verify.certificates
         {
             X509Chain chain = new X509Chain();
             chain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
+            chain.ChainPolicy.VerificationTime = certParams.RevocationVerify.Calendar;
 
             if (!chain.Build(cert))
                 throw new VerifyCertificateException(VerifyCertificateException.getMessage(codeError));
@@ -214,13 +215,13 @@ namespace co.com.lorvoro.verify.certificates
         private void verifyCertificateAgainsCrl(Org.BouncyCastle.X509.X509Crl crl, Org.BouncyCastle.X509.X509Certificate certBouncy, DateTime calendar)
         {
             //Validacion de la vigencia de la crl
-            if (crl.NextUpdate.Value.CompareTo(calendar) > 0)
+            if (crl.NextUpdate.Value.CompareTo(calendar.ToUniversalTime()) > 0)
             {
                 //Validacion del estado del certificado
                 X509CrlEntry x509CrlEntry = crl.GetRevokedCertificate(certBouncy.SerialNumber);
                 if (x509CrlEntry != null)
                 {
-                    if (calendar.CompareTo(x509CrlEntry.RevocationDate) > 0)
+                    if (calendar.ToUniversalTime().CompareTo(x509CrlEntry.RevocationDate) > 0)
                     {
                         throw new VerifyCertificateException(VerifyCertificateException.getMessage("VC07")
                             + Utils.dateToString(x509CrlEntry.RevocationDate));
@@ -280,7 +281,7 @@ namespace co.com.lorvoro.verify.certificates
 
             if (result == CertificateStatus.Revoked)
             {
-                if (calendar > ocspClient.RevokedDate)
+                if (calendar.ToUniversalTime() > ocspClient.RevokedDate)
                 {
 
                     throw new VerifyCertificateException(

@@ -200,9 +200,10 @@ namespace co.com.lorvoro.verify.certificates.crl
 				Org.BouncyCastle.X509.X509Certificate certificate;
 				
 				certificate = Utils.GetBouncyCastleCertificate(cert);
-				// A certificate without the distribution point extension gives null here, and the
-				// next line then throws NullReferenceException instead of VerifyCRLException.
 				Asn1OctetString enc = certificate.GetExtensionValue (CRL_DISTRIBUTION_POINT_OID);
+				if (enc == null) {
+					throw new VerifyCRLException ("El certificado no tiene punto de distribución de la CRL.");
+				}
 				Encoding ee = Encoding.ASCII;
 				string encodeStr = ee.GetString(enc.GetDerEncoded());
 				string[] result = System.Text.RegularExpressions.Regex.Split(encodeStr, CRL_DISTRIBUTION_POINT_PROTOCOLE);
