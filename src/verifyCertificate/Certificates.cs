@@ -75,11 +75,10 @@ namespace co.com.lorvoro.verifyCertificate
             try
             {
                 verifyCertificate.verify();
+                Assert.Fail("El certificado revocado fue aceptado.");
             }
             catch (VerifyCertificateException ex) //This exception indicates the certificate its revoked or something as above..
             {
-                // If verify throws nothing the test still passes, because the revocation message
-                // is only asserted inside the catch.
                 Assert.IsTrue(ex.Message.Contains("revocado"));
             }
         }
@@ -112,6 +111,7 @@ namespace co.com.lorvoro.verifyCertificate
             try
             {
                 verifyCertificate.verify();
+                Assert.Fail("El certificado revocado fue aceptado.");
             }
             catch (VerifyCertificateException ex) //This exception indicates the certificate its revoked or something as above..
             {
@@ -183,11 +183,10 @@ namespace co.com.lorvoro.verifyCertificate
             try
             {
                 verifyCertificate.verify();
+                Assert.Fail("El certificado revocado fue aceptado.");
             }
             catch (VerifyCertificateException ex) //This exception indicates the certificate its revoked or something as above..
             {
-                // Like the other revocation tests, this one passes silently when no exception is
-                // thrown.
                 Assert.IsTrue(ex.Message.Contains("revocado"));
             }
         }
@@ -219,6 +218,7 @@ namespace co.com.lorvoro.verifyCertificate
             try
             {
                 verifyCertificate.verify();
+                Assert.Fail("El certificado fue aceptado.");
             }
             catch (VerifyCertificateException ex) //This exception indicates the certificate its revoked or something as above..
             {

@@ -317,12 +317,11 @@ namespace co.com.lorvoro.verifyPkcs7
             signParameters.RevocationValidation = (revocationVerify);
             co.com.lorvoro.verify.signatures.VerifySign verifyPKCS7 = co.com.lorvoro.verify.signatures.VerifySignFactory.GetVerifier(co.com.lorvoro.verify.signatures.VerifySignFactory.PKCS7AttachedFile, signParameters);
             co.com.lorvoro.commons.response.ProcessResponseVerify processResponseVerify = verifyPKCS7.verifyDocument(true);
-            // Both branches pass, so this test only fails on an exception thrown during loading or
-            // verification.
+            // A failed verification fails the test with its first message.
             if (!processResponseVerify.isExito())
                 foreach (co.com.lorvoro.commons.MessageResponse mensaje in processResponseVerify.getMessageResponse())
                 {
-                    Assert.IsTrue(true, mensaje.getMensaje());
+                    Assert.Fail(mensaje.getMensaje());
                 }
             else
             {

@@ -66,13 +66,12 @@ namespace co.com.lorvoro.verifyPkcs7
             signParameters.RevocationValidation = (revocationVerify);
             co.com.lorvoro.verify.signatures.VerifySign verifyPKCS7 = co.com.lorvoro.verify.signatures.VerifySignFactory.GetVerifier(co.com.lorvoro.verify.signatures.VerifySignFactory.PKCS7DetachedFile, signParameters);
             co.com.lorvoro.commons.response.ProcessResponseVerify processResponseVerify = verifyPKCS7.verifyDocument(true);
-            // Both branches pass, so the outcome is not checked; only exceptions fail this test.
             if (!processResponseVerify.isExito())
                 foreach (co.com.lorvoro.commons.MessageResponse mensaje in processResponseVerify.getMessageResponse())
                 {
                     Assert.IsTrue(true, mensaje.getMensaje());
                 }
-            else Assert.IsTrue(true);
+            else Assert.Fail("El documento tiene fallas de integridad.");
         }
     }
 }
