@@ -10,11 +10,13 @@ namespace co.com.lorvoro.tests
     [TestFixture]
     public class CertificatesTest
     {
-        private static X509Certificate2 Verify(string mode, string crlFolder, X509Certificate2 certificate, string ocsp = "")
+        private static X509Certificate2 Verify(string mode, string crlFolder, X509Certificate2 certificate, string ocsp = "", DateTime? calendar = null)
         {
             CertificateParameters parameters = new CertificateParameters();
             parameters.CertificateX509 = certificate;
             parameters.RevocationVerify = TestCA.Revocation(mode, crlFolder, ocsp);
+            if (calendar != null)
+                parameters.RevocationVerify.Calendar = calendar.Value;
             return VerifyCertificatesFactory.GetVerifier(VerifyCertificatesFactory.certificateFromFileX509, parameters).verify();
         }
 
@@ -72,11 +74,7 @@ namespace co.com.lorvoro.tests
             StringAssert.StartsWith(VerifyCertificateException.getMessage("VC06"), Fails(VerifyType.CRL_ONLY, TestCA.CrlFolder, TestCA.Expired));
 
             // At a date when it was still valid, the expired certificate passes, chain included.
-            CertificateParameters parameters = new CertificateParameters();
-            parameters.CertificateX509 = TestCA.Expired;
-            parameters.RevocationVerify = TestCA.Revocation(VerifyType.CRL_ONLY, TestCA.CrlFolder);
-            parameters.RevocationVerify.Calendar = DateTime.Now.AddDays(-20);
-            Assert.AreEqual(TestCA.Expired, VerifyCertificatesFactory.GetVerifier(VerifyCertificatesFactory.certificateFromFileX509, parameters).verify());
+            Assert.AreEqual(TestCA.Expired, Verify(VerifyType.CRL_ONLY, TestCA.CrlFolder, TestCA.Expired, "", DateTime.Now.AddDays(-20)));
         }
 
         [Test]
