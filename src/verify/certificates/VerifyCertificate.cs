@@ -57,7 +57,7 @@ namespace co.com.lorvoro.verify.certificates
 
             if (certParams.RevocationVerify.VerifierType.Equals(VerifyType.OCSP_ONLY))
             {
-                this.verifyOSCP(certBouncy, certChain, certParams.RevocationVerify.OscpServer, certParams.RevocationVerify.Calendar);
+                this.verifyOCSP(certBouncy, certChain, certParams.RevocationVerify.OscpServer, certParams.RevocationVerify.Calendar);
             }
             else if (certParams.RevocationVerify.VerifierType.Equals(VerifyType.CRL_ONLY))
             {
@@ -65,13 +65,13 @@ namespace co.com.lorvoro.verify.certificates
                 this.downloadCRL(certificate, certParams.RevocationVerify.CrlAccess, certParams.RevocationVerify.CrlPathDirectory,
                         CN);
                 Org.BouncyCastle.X509.X509Crl crlEncontrado = this.getCrlCertificate(CNEmisor);
-                this.verifyCertificateAgainsCrl(crlEncontrado, certBouncy, certParams.RevocationVerify.Calendar);
+                this.verifyCertificateAgainstCrl(crlEncontrado, certBouncy, certParams.RevocationVerify.Calendar);
             }
             else if (certParams.RevocationVerify.VerifierType.Equals(VerifyType.OCSP_CRL))
             {
                 try
                 {
-                    this.verifyOSCP(certBouncy, certChain, certParams.RevocationVerify.OscpServer, certParams.RevocationVerify.Calendar);
+                    this.verifyOCSP(certBouncy, certChain, certParams.RevocationVerify.OscpServer, certParams.RevocationVerify.Calendar);
                 }
                 catch (VerifyCertificateException e)
                 {
@@ -85,7 +85,7 @@ namespace co.com.lorvoro.verify.certificates
                         this.downloadCRL(certificate, certParams.RevocationVerify.CrlAccess,
                                 certParams.RevocationVerify.CrlPathDirectory, CN);
                         Org.BouncyCastle.X509.X509Crl crlEncontrado = this.getCrlCertificate(CNEmisor);
-                        this.verifyCertificateAgainsCrl(crlEncontrado, certBouncy, certParams.RevocationVerify.Calendar);
+                        this.verifyCertificateAgainstCrl(crlEncontrado, certBouncy, certParams.RevocationVerify.Calendar);
                     }
                 }
             }
@@ -97,7 +97,7 @@ namespace co.com.lorvoro.verify.certificates
                     this.downloadCRL(certificate, certParams.RevocationVerify.CrlAccess,
                             certParams.RevocationVerify.CrlPathDirectory, CN);
                     Org.BouncyCastle.X509.X509Crl crlEncontrado = this.getCrlCertificate(CNEmisor);
-                    this.verifyCertificateAgainsCrl(crlEncontrado, certBouncy, certParams.RevocationVerify.Calendar);
+                    this.verifyCertificateAgainstCrl(crlEncontrado, certBouncy, certParams.RevocationVerify.Calendar);
                 }
                 catch (VerifyCertificateException e)
                 {
@@ -107,7 +107,7 @@ namespace co.com.lorvoro.verify.certificates
                     }
                     else
                     {
-                        this.verifyOSCP(certBouncy, certChain, certParams.RevocationVerify.OscpServer,
+                        this.verifyOCSP(certBouncy, certChain, certParams.RevocationVerify.OscpServer,
                                 certParams.RevocationVerify.Calendar);
                     }
                 }
@@ -212,7 +212,7 @@ namespace co.com.lorvoro.verify.certificates
         /// <param name="certBouncy"></param>
         /// <param name="calendar"></param>
         /// <throws>VerifyCertificateException</throws>
-        private void verifyCertificateAgainsCrl(Org.BouncyCastle.X509.X509Crl crl, Org.BouncyCastle.X509.X509Certificate certBouncy, DateTime calendar)
+        private void verifyCertificateAgainstCrl(Org.BouncyCastle.X509.X509Crl crl, Org.BouncyCastle.X509.X509Certificate certBouncy, DateTime calendar)
         {
             //Validacion de la vigencia de la crl
             if (crl.NextUpdate.Value.CompareTo(calendar.ToUniversalTime()) > 0)
@@ -236,14 +236,14 @@ namespace co.com.lorvoro.verify.certificates
 
         }
 
-        private void verifyOSCP(Org.BouncyCastle.X509.X509Certificate certBouncy, X509Certificate2[] certChain, String oscpUrl, DateTime calendar)
+        private void verifyOCSP(Org.BouncyCastle.X509.X509Certificate certBouncy, X509Certificate2[] certChain, String ocspUrl, DateTime calendar)
         {
             OcspClient ocspClient = new OcspClient();
             String servicioOCSP = "";
 
-            if (oscpUrl != null && oscpUrl.Length > 0)
+            if (ocspUrl != null && ocspUrl.Length > 0)
             {
-                servicioOCSP = oscpUrl;
+                servicioOCSP = ocspUrl;
             }
             else
             {

@@ -81,14 +81,14 @@ namespace co.com.lorvoro.verify.signatures
                 {
                     try
                     {
-                        iTextSharpCert.text.pdf.security.LtvVerifier lstVeri = new iTextSharpCert.text.pdf.security.LtvVerifier(reader);
-                        if (lstVeri.getPkcs7.IsTsp)
+                        iTextSharpCert.text.pdf.security.LtvVerifier ltvVerifier = new iTextSharpCert.text.pdf.security.LtvVerifier(reader);
+                        if (ltvVerifier.getPkcs7.IsTsp)
                         {
-                            lstVeri.CertificateOption = iTextSharpCert.text.pdf.security.LtvVerification.CertificateOption.WHOLE_CHAIN;
-                            lstVeri.OnlineCheckingAllowed = false;
-                            lstVeri.VerifyRootCertificate = false;
+                            ltvVerifier.CertificateOption = iTextSharpCert.text.pdf.security.LtvVerification.CertificateOption.WHOLE_CHAIN;
+                            ltvVerifier.OnlineCheckingAllowed = false;
+                            ltvVerifier.VerifyRootCertificate = false;
                             List<iTextSharpCert.text.pdf.security.VerificationOK> lstVerificOk = new List<iTextSharpCert.text.pdf.security.VerificationOK>();
-                            lstVeri.Verify(lstVerificOk);
+                            ltvVerifier.Verify(lstVerificOk);
                         }
                     }
                     catch (Org.BouncyCastle.Security.GeneralSecurityException)

@@ -43,14 +43,14 @@ namespace co.com.lorvoro.verify.certificates.crl
 		/// <summary>
 		/// Remote loading reads only chain[0], so the array must have at least one element there.
 		/// </summary>
-		private X509Certificate2[] chain_Renamed;
+		private X509Certificate2[] _chain;
 		/// <summary>
 		/// Only remote loading stores its result here; local loading returns the dictionary without
 		/// setting this.
 		/// </summary>
-		private Dictionary<string, X509Crl> crlArray_Renamed;
-		private string crlDownloadType_Renamed;
-		private string localCrlPath_Renamed;
+		private Dictionary<string, X509Crl> _crlArray;
+		private string _crlDownloadType;
+		private string _localCrlPath;
 		private string certificateCN;
 
 		/*
@@ -60,45 +60,45 @@ namespace co.com.lorvoro.verify.certificates.crl
 		 */
 		public CRLManager (X509Certificate2[] chain, string crlDownloadType, string localCrlPath, string certificateCN)
 		{
-			this.chain_Renamed = chain;
-			this.crlDownloadType_Renamed = crlDownloadType;
-			this.localCrlPath_Renamed = localCrlPath;
+			this._chain = chain;
+			this._crlDownloadType = crlDownloadType;
+			this._localCrlPath = localCrlPath;
             this.certificateCN = certificateCN;
         }
 		
 		public X509Certificate2[] chain {
 			get {
-				return chain_Renamed;
+				return _chain;
 			}
 			set {
-				chain_Renamed = value;
+				_chain = value;
 			}
 		}
 		
 		public Dictionary<string, X509Crl> crlArray {
 			get {
-				return crlArray_Renamed;
+				return _crlArray;
 			}
 			set {
-				crlArray_Renamed = value;
+				_crlArray = value;
 			}
 		}
 		
 		public string crlDownloadType {
 			get {
-				return crlDownloadType_Renamed;
+				return _crlDownloadType;
 			}
 			set {
-				crlDownloadType_Renamed = value;
+				_crlDownloadType = value;
 			}
 		}
 		
 		public string localCrlPath {
 			get {
-				return localCrlPath_Renamed;
+				return _localCrlPath;
 			}
 			set {
-				localCrlPath_Renamed = value;
+				_localCrlPath = value;
 			}
 		}
 		

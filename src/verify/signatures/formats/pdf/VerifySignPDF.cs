@@ -28,21 +28,21 @@ namespace co.com.lorvoro.verify.signatures.formats.pdf
         {
             ProcessResponseVerify resp = new ProcessResponseVerify();
             resp.setExito(true);
-            PdfReader initialStream;
+            PdfReader reader;
             try
             {              
-                initialStream = null;
+                reader = null;
                 if (singParameters.PdfPasswordCypher == null || singParameters.PdfPasswordCypher.Length == 0)
                 {
-                    initialStream = new PdfReader(singParameters.DocumentSigned);
+                    reader = new PdfReader(singParameters.DocumentSigned);
                 }
                 else
                 {
                     System.Text.ASCIIEncoding encoding = new System.Text.ASCIIEncoding();
-                    initialStream = new PdfReader(singParameters.DocumentSigned, encoding.GetBytes(singParameters.PdfPasswordCypher));
+                    reader = new PdfReader(singParameters.DocumentSigned, encoding.GetBytes(singParameters.PdfPasswordCypher));
                 }
 
-                List<string> signatures = initialStream.AcroFields.GetSignatureNames();
+                List<string> signatures = reader.AcroFields.GetSignatureNames();
                 if (signatures.Count == 0)
                 {
                     MessageResponse mr = new MessageResponse();
@@ -55,7 +55,7 @@ namespace co.com.lorvoro.verify.signatures.formats.pdf
 
                 foreach (string name in signatures)
                 {
-                    PdfPKCS7 pk = initialStream.AcroFields.VerifySignature(name);
+                    PdfPKCS7 pk = reader.AcroFields.VerifySignature(name);
                     pk.SignName = name;
 
                     Certificate certificate = new Certificate();
@@ -69,7 +69,7 @@ namespace co.com.lorvoro.verify.signatures.formats.pdf
                     certificate.SignerInformation = signer;
                     
                     //se valida si la firma tenia metadata
-                    PdfDictionary d = initialStream.AcroFields.GetSignatureDictionary(name);
+                    PdfDictionary d = reader.AcroFields.GetSignatureDictionary(name);
                     PdfDictionary editorSig = (PdfDictionary)PdfReader.GetPdfObject(d.Get(new PdfName("ElectronicSignatureLorvoro")));
 
                     if (editorSig != null) 

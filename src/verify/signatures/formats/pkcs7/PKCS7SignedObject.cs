@@ -33,7 +33,7 @@ namespace co.com.lorvoro.verify.signatures.formats.pkcs7
             LargeCMS
         };
 
-        public const int MB = 1024*1024*95;
+        public const int NET_MAX_SIZE = 1024*1024*95;
 
         private CmsSignedDataParser cmsSignedData;
         private byte[] clearText;
@@ -115,7 +115,7 @@ namespace co.com.lorvoro.verify.signatures.formats.pkcs7
         {
             State state;
             long sizeInBytes = cmsSignedDataStream.Length;
-            if (sizeInBytes < MB)
+            if (sizeInBytes < NET_MAX_SIZE)
             {
                 state = State.NET;
             }

@@ -58,12 +58,12 @@ namespace co.com.lorvoro.verify.signatures.formats.xml.enveloped
 
             if (xmlVerifier != null)
             {
-                foreach (Certificate repeatedSigner in xmlVerifier.verifyIntegrity(signers))
+                foreach (Certificate failedSigner in xmlVerifier.verifyIntegrity(signers))
                 {
                     var objMessage = new MessageResponse();
                     objMessage.setCodigo("V550");
                     objMessage.setMensaje(GetMessageFromResource.consultarMensajeRespuesta("V550") +
-                                          repeatedSigner.SignerInformation.SignerDN.getElement("CN"));
+                                          failedSigner.SignerInformation.SignerDN.getElement("CN"));
                     response.setExito(false);
                     response.addMessage(objMessage);
                 }

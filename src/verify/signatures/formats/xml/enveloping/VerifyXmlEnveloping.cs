@@ -58,12 +58,12 @@ namespace co.com.lorvoro.verify.signatures.formats.xml.enveloping
 
             if (xmlVerifier != null)
             {
-                foreach (Certificate repeatedSigner in xmlVerifier.verifyIntegrityEnveloping(signers))
+                foreach (Certificate failedSigner in xmlVerifier.verifyIntegrityEnveloping(signers))
                 {
                     var objMessage = new MessageResponse();
                     objMessage.setCodigo("V650");
                     objMessage.setMensaje(GetMessageFromResource.consultarMensajeRespuesta("V650") +
-                                          repeatedSigner.SignerInformation.SignerDN.getElement("CN"));
+                                          failedSigner.SignerInformation.SignerDN.getElement("CN"));
                     response.setExito(false);
                     response.addMessage(objMessage);
                 }
