@@ -192,20 +192,15 @@ namespace co.com.lorvoro.verify.certificates.crl
 		 */
 		private Dictionary<string, X509Crl> loadRemoteCRL ()
 		{
-			X509Certificate2 cert = null;
 			Dictionary<string,X509Crl> crls = new Dictionary<string, X509Crl> ();
-			int crlListSize = 0;
-			cert = chain[0];
+			X509Certificate2 cert = chain[0];
 			if (cert != null) {
-				Org.BouncyCastle.X509.X509Certificate certificate;
-				
-				certificate = Utils.GetBouncyCastleCertificate(cert);
+				Org.BouncyCastle.X509.X509Certificate certificate = Utils.GetBouncyCastleCertificate(cert);
 				Asn1OctetString enc = certificate.GetExtensionValue (CRL_DISTRIBUTION_POINT_OID);
 				if (enc == null) {
 					throw new VerifyCRLException ("El certificado no tiene punto de distribución de la CRL.");
 				}
-				Encoding ee = Encoding.ASCII;
-				string encodeStr = ee.GetString(enc.GetDerEncoded());
+				string encodeStr = Encoding.ASCII.GetString(enc.GetDerEncoded());
 				string[] result = System.Text.RegularExpressions.Regex.Split(encodeStr, CRL_DISTRIBUTION_POINT_PROTOCOLE);
 
 				bool crlExtCorrecta = false;
@@ -222,7 +217,6 @@ namespace co.com.lorvoro.verify.certificates.crl
                         // dictionary is empty.
                         crls.Add(certificateCN, crl);
 						crlExtCorrecta = true;
-						crlListSize++;
 						break;
 					}
 				}

@@ -30,7 +30,7 @@ namespace co.com.lorvoro.verify.signatures.formats.pdf
 
         private DateTime returnDate(PdfPKCS7 sign) 
         {
-            return sign.TimeStampDate.Year != 9999 ? sign.TimeStampDate : sign.SignDate;
+            return sign.TimeStampDate.Year != DateTime.MaxValue.Year ? sign.TimeStampDate : sign.SignDate;
         }
       
     }

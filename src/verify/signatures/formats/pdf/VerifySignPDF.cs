@@ -84,7 +84,7 @@ namespace co.com.lorvoro.verify.signatures.formats.pdf
                     }
                     
 
-                    if (pk.TimeStampDate.Year != 9999)
+                    if (pk.TimeStampDate.Year != DateTime.MaxValue.Year)
                     {
                         certificate.TimeStamped = true;
                         certificate.TimeStamp = pk.TimeStampDate;                    

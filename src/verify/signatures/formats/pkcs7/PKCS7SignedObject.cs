@@ -366,7 +366,7 @@ namespace co.com.lorvoro.verify.signatures.formats.pkcs7
                         {
                             var originalFileName = (Pkcs9DocumentName)signerInfoCollection[i].SignedAttributes[j].Values[0];
 
-                            if (originalFileName.RawData[0] != 0x04)
+                            if (originalFileName.RawData[0] != Asn1Tags.OctetString)
                             {
                                 return "";
                             }

@@ -67,7 +67,7 @@ namespace co.com.lorvoro.verify.signatures.formats.xml
                         for (int k = 0; k < certList.Count; k++)
                         {
                             Certificate cert = new Certificate();
-                            cert.CertBoncyCastleX509 = Utils.GetBouncyCastleCertificate((((X509Certificate2)certList[k])));
+                            cert.CertBoncyCastleX509 = Utils.GetBouncyCastleCertificate((X509Certificate2)certList[k]);
                             cert.CertificateX509 = (X509Certificate2)certList[k];
                             SignerInfo signerInfo = new SignerInfo(cert.CertificateX509.Subject, cert.CertificateX509.Issuer);
                             cert.SignerInformation = signerInfo;
@@ -146,9 +146,7 @@ namespace co.com.lorvoro.verify.signatures.formats.xml
             // that differ only in such characters give the same hash.
             SHA1 sha1 = SHA1.Create();
             ASCIIEncoding encoding = new ASCIIEncoding();
-            byte[] stream = null;
-            stream = sha1.ComputeHash(encoding.GetBytes(str));
-            return stream;
+            return sha1.ComputeHash(encoding.GetBytes(str));
         }
 
         //

@@ -89,10 +89,8 @@ namespace co.com.lorvoro.verify.signatures.formats.pkcs7.attached
             {
                 // Each returned object is a signer that failed integrity. Each one adds a V250
                 // message naming its CN and marks the response failed.
-                foreach (Object certificate in pkcs7Signed.verifyIntegrity(signers))
+                foreach (Certificate cert in pkcs7Signed.verifyIntegrity(signers))
                 {
-
-                    Certificate cert = (Certificate)certificate;
 
                     MessageResponse message = new MessageResponse();
                     message.setCodigo("V250");

@@ -73,10 +73,8 @@ namespace co.com.lorvoro.verify.signatures.formats.pkcs7.detached
             {
                 // Each returned signer failed integrity. It adds a V350 message with its CN
                 // appended directly, without a separating space.
-                foreach (Object certificate in pkcs7Signed.verifyIntegrity(signers))
+                foreach (Certificate cert in pkcs7Signed.verifyIntegrity(signers))
                 {
-
-                    Certificate cert = (Certificate)certificate;
 
                     MessageResponse message = new MessageResponse();
                     message.setCodigo("V350");
